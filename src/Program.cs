@@ -78,7 +78,7 @@ namespace Data_Migrator
                         Console.Write("Get database file... ");
                         // Tables.txt is read from the working directory, not from the executable's
                         // folder.
-                        string File = System.IO.File.ReadAllText(Directory.GetCurrentDirectory() + "\\Tables.txt");
+                        string File = System.IO.File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "Tables.txt"));
                         MySqlScript script = new MySqlScript(connector.Connection, File);
                         // The script has to finish before any copy, since every INSERT targets
                         // tables it creates.
