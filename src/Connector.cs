@@ -33,7 +33,7 @@ namespace Data_Migrator
             }
             catch { }
             // The state check runs after the await, so it sees the connection as opened or failed.
-            return await Task.FromResult(connection.State == ConnectionState.Open);
+            return connection.State == ConnectionState.Open;
         }
         public void Disconnect()
         {
@@ -44,7 +44,7 @@ namespace Data_Migrator
         }
         public void Dispose()
         {
-            (Connection as IDisposable).Dispose();
+            connection.Dispose();
         }
         public MySqlConnection Connection
         {
