@@ -78,8 +78,8 @@ namespace Data_Migrator
                         Console.Write("Get database file... ");
                         // Tables.txt is read from the working directory, not from the executable's
                         // folder.
-                        string File = System.IO.File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "Tables.txt"));
-                        MySqlScript script = new MySqlScript(connector.Connection, File);
+                        string tables = File.ReadAllText(Path.Combine(Directory.GetCurrentDirectory(), "Tables.txt"));
+                        MySqlScript script = new MySqlScript(connector.Connection, tables);
                         // The script has to finish before any copy, since every INSERT targets
                         // tables it creates.
                         script.Execute();
