@@ -552,12 +552,12 @@ namespace Data_Migrator
                     decimal price = inventory.Field<decimal>("retail_price");
                     // Only active units (state=1) get prices; an item with no active unit gets no
                     // price row at all.
-                    using(DataTable unit_names = GetTable("SELECT * FROM source_data.tbl_product_units WHERE product=@p0 && state=1;", connector, item))
+                    using(DataTable product_units = GetTable("SELECT * FROM source_data.tbl_product_units WHERE product=@p0 && state=1;", connector, item))
                     {
-                        foreach (DataRow unit_name in unit_names.Rows)
+                        foreach (DataRow product_unit in product_units.Rows)
                         {
-                            int unit = unit_name.Field<int>("unit_name");
-                            decimal volume = unit_name.Field<decimal>("unit_volume");
+                            int unit = product_unit.Field<int>("unit_name");
+                            decimal volume = product_unit.Field<decimal>("unit_volume");
                             // Equal cost and price give one price row per unit. Otherwise cost and
                             // price each get their own row, so an item can carry two prices per
                             // unit.
