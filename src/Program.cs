@@ -536,8 +536,8 @@ namespace Data_Migrator
                 connector));
         }
         /// <summary>
-        /// Must run after MigrateProductUnits only in order to report; it reads units from
-        /// source_data, not from the migrated table.
+        /// Reads units from source_data, not from the migrated table, so it does not depend on
+        /// MigrateProductUnits.
         /// </summary>
         private static async Task<bool> MigratePrices(Connector connector)
         {
